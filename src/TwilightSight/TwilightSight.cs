@@ -1,7 +1,7 @@
 /*
  * Lets pawns carrying the TwilightSight_Buff hediff ignore darkness. A postfix clears the dark
  * thought after the game works it out. A prefix makes the glow stat part report itself inactive
- * for those pawns.
+ * for those pawns. A startup class applies both patches.
  */
 using RimWorld;
 using Verse;
@@ -9,6 +9,15 @@ using HarmonyLib;
 
 namespace TwilightSight
 {
+
+    [StaticConstructorOnStartup]
+    public static class TwilightSightStartup
+    {
+        static TwilightSightStartup()
+        {
+            new Harmony("PeltaRex.TwilightSight").PatchAll();
+        }
+    }
 
     public static class TwilightSightUtility
     {

@@ -1,6 +1,6 @@
 /*
- * A plain stand-in of the game, not the game: only the members that the mod calls, with rules of
- * its own. Patched methods are never inlined, so their patches are always reached.
+ * A plain stand-in of the game, not the game: only what the mod calls, with simple rules of its
+ * own.
  */
 using System;
 using System.Collections.Generic;
@@ -17,32 +17,20 @@ namespace Verse
 
     public class Def
     {
-        public string defName, label, description;
+        public string defName;
         public List<DefModExtension> modExtensions = new List<DefModExtension>();
 
         public T GetModExtension<T>() where T : DefModExtension => modExtensions.OfType<T>().FirstOrDefault();
     }
 
-    public class ThingDef : Def
-    {
-    }
-
-    public class DamageDef : Def
-    {
-    }
-
     public class HediffDef : Def
     {
-        public static HediffDef Named(string defName) => DefDatabase<HediffDef>.GetNamed(defName);
+        public static HediffDef Named(string defName) => DefDatabase<HediffDef>.defs.First(d => d.defName == defName);
     }
 
-    public static class DefDatabase<T> where T : Def
+    public static class DefDatabase<T>
     {
-        private static Dictionary<string, T> defs = new Dictionary<string, T>();
-
-        public static void Add(T def) => defs[def.defName] = def;
-
-        public static T GetNamed(string defName) => defs.TryGetValue(defName, out var def) ? def : null;
+        public static List<T> defs = new List<T>();
     }
 
     public class StaticConstructorOnStartupAttribute : Attribute
@@ -92,21 +80,19 @@ namespace Verse
         public List<Thing> things = new List<Thing>();
 
         public Map() => Find.CurrentMap = this;
-
-        public bool InBounds(IntVec3 c) => c.x >= 0 && c.z >= 0 && c.x < 10 && c.z < 10;
     }
 
     public class Thing
     {
         private static int nextID;
-        public ThingDef def;
+        public Def def;
         public int thingIDNumber = nextID++;
         public int HitPoints = 100;
         public IntVec3 Position;
         public Map Map;
-        public bool Destroyed;
 
         public bool Spawned => Map != null;
+        public bool Destroyed => HitPoints <= 0;
         public float AmbientTemperature => Spawned ? Map.temperature : 21f;
 
         public void SpawnAt(IntVec3 c, Map map)
@@ -129,11 +115,7 @@ namespace Verse
         public void TakeDamage(DamageInfo dinfo)
         {
             HitPoints -= (int)dinfo.Amount;
-            if (HitPoints <= 0)
-            {
-                DeSpawn();
-                Destroyed = true;
-            }
+            if (Destroyed) DeSpawn();
         }
     }
 
@@ -146,14 +128,12 @@ namespace Verse
 
         public float Amount;
 
-        public DamageInfo(DamageDef def, float amount, float armorPenetration, float angle, Thing instigator, object hitPart, ThingDef weapon, SourceCategory category, Thing intendedTarget) => Amount = amount;
+        public DamageInfo(Def def, float amount, float armorPenetration, float angle, Thing instigator, object hitPart, Def weapon, SourceCategory category, Thing intendedTarget) => Amount = amount;
     }
 
-    public class HediffSet
+    public class HediffSet : List<HediffDef>
     {
-        public List<HediffDef> hediffs = new List<HediffDef>();
-
-        public bool HasHediff(HediffDef def) => hediffs.Contains(def);
+        public bool HasHediff(HediffDef def) => Contains(def);
     }
 
     public class Pawn_HealthTracker
@@ -198,7 +178,8 @@ namespace Verse
         public static bool TryGetTemperatureForCell(IntVec3 c, Map map, out float temperature)
         {
             temperature = map.temperature;
-            return map.InBounds(c);
+            // The map is 10 by 10 cells.
+            return c.x >= 0 && c.z >= 0 && c.x < 10 && c.z < 10;
         }
     }
 }
@@ -212,35 +193,32 @@ namespace RimWorld
         public float GrowthRate
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => PlantUtility.GrowthSeasonNow(Position, Map, false)
-                ? PlantUtility.GrowthRateFactorFor_Fertility(def, Map.fertilityGrid.FertilityAt(Position)) * PlantUtility.GrowthRateFactorFor_Light(def, Map.glowGrid.GroundGlowAt(Position, false, false))
-                : 0f;
+            get => PlantUtility.GrowthSeasonNow(Position, Map, false) ? Map.fertilityGrid.FertilityAt(Position) * Map.glowGrid.GroundGlowAt(Position, false, false) : 0f;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Tick() => Growth = Math.Min(1f, Growth + GrowthRate / 60000f);
     }
 
     public static class PlantUtility
     {
-        /// <summary>The game's own season: a cell between 0 and 58 degrees.</summary>
+        // The game's own season: a cell between 0 and 58 degrees.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GrowthSeasonNow(IntVec3 c, Map map, bool forSowing) =>
             GenTemperature.TryGetTemperatureForCell(c, map, out var temperature) && temperature >= 0f && temperature <= 58f;
 
-        public static float GrowthRateFactorFor_Fertility(ThingDef plantDef, float fertilityAtCell) => fertilityAtCell;
+        public static float GrowthRateFactorFor_Fertility(Def plantDef, float fertilityAtCell) => fertilityAtCell;
 
-        public static float GrowthRateFactorFor_Light(ThingDef plantDef, float glow) => glow;
+        public static float GrowthRateFactorFor_Light(Def plantDef, float glow) => glow;
     }
 
     public static class NoxiousHazeUtility
     {
-        public static bool IsExposedToNoxiousHaze(Thing thing) => thing.Spawned && thing.Map.noxiousHaze;
+        public static bool IsExposedToNoxiousHaze(Thing thing) => thing.Map.noxiousHaze;
     }
 
     public static class DamageDefOf
     {
-        public static DamageDef Rotting = new DamageDef { defName = "Rotting" };
+        public static Def Rotting = new Def { defName = "Rotting" };
     }
 
     public struct ThoughtState
@@ -252,10 +230,9 @@ namespace RimWorld
 
     public class ThoughtWorker_Dark
     {
-        /// <summary>Active for a pawn standing where the ground glow is under 0.3.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ThoughtState CurrentStateInternal(Pawn p) =>
-            new ThoughtState { Active = p.Spawned && p.Map.glowGrid.GroundGlowAt(p.Position, false, false) < 0.3f };
+            new ThoughtState { Active = p.Map.glowGrid.GroundGlowAt(p.Position, false, false) < 0.3f };
     }
 
     public class StatPart_Glow
