@@ -1,5 +1,5 @@
 /*
- * Tests of the mod's jobs, with the mod loaded from the repo root by the game stand-in's host.
+ * Tests of the mod's jobs, with the mod loaded by the game stand-in's host.
  */
 using System;
 using System.Linq;
@@ -51,13 +51,16 @@ public class ModTests
     [InlineData(-20f, 20f, 21f, 0f)]
     [InlineData(null, 0f, -10f, 0f)]
     [InlineData(0f, 0f, -10f, 0f)]
-    public void GrowthRateComesFromTheRangeFertilityLightAndHaze(float? min, float max, float temperature, float expected)
+    [InlineData(-20f, 20f, -10f, 0f, true)]
+    public void GrowthRateComesFromTheRangeFertilityLightAndHaze(float? min, float max, float temperature, float expected, bool blighted = false)
     {
         map.temperature = temperature;
         map.noxiousHaze = true;
         map.fertilityGrid.fertility = 0.8f;
         map.glowGrid.glow = 0.5f;
-        Assert.Equal(expected, PlantAt(1, min, max).GrowthRate, 4);
+        var plant = PlantAt(1, min, max);
+        plant.Blighted = blighted;
+        Assert.Equal(expected, plant.GrowthRate, 4);
     }
 
     [Theory]
@@ -89,7 +92,6 @@ public class ModTests
         map.temperature = -10f;
         Ticks(1);
         Assert.Equal(hitPoints, plant.HitPoints);
-        // A despawned plant's timer is dropped too.
         plant.DeSpawn();
         plant.Tick();
         Ticks(180);

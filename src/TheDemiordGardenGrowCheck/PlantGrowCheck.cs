@@ -57,7 +57,7 @@ namespace TheDemiordGardenGrowCheck
             if (extension == null || extension.customTemperatureRange == default) return true;
             float ambientTemp = __instance.AmbientTemperature;
             // Bounds are inclusive, so a plant at exactly min or max still grows.
-            if (ambientTemp < extension.customTemperatureRange.min || ambientTemp > extension.customTemperatureRange.max)
+            if (__instance.Blighted || ambientTemp < extension.customTemperatureRange.min || ambientTemp > extension.customTemperatureRange.max)
             {
                 __result = 0f;
                 return false;

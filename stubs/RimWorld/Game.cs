@@ -1,6 +1,5 @@
 /*
- * A plain stand-in of the game, not the game: only what the mod calls, with simple rules of its
- * own.
+ * A plain stand-in of the game: only what the mod calls, with simple rules of its own.
  */
 using System;
 using System.Collections.Generic;
@@ -189,11 +188,12 @@ namespace RimWorld
     public class Plant : Thing
     {
         public float Growth;
+        public bool Blighted;
 
         public float GrowthRate
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => PlantUtility.GrowthSeasonNow(Position, Map, false) ? Map.fertilityGrid.FertilityAt(Position) * Map.glowGrid.GroundGlowAt(Position, false, false) : 0f;
+            get => !Blighted && PlantUtility.GrowthSeasonNow(Position, Map, false) ? Map.fertilityGrid.FertilityAt(Position) * Map.glowGrid.GroundGlowAt(Position, false, false) : 0f;
         }
 
         public override void Tick() => Growth = Math.Min(1f, Growth + GrowthRate / 60000f);
@@ -201,7 +201,7 @@ namespace RimWorld
 
     public static class PlantUtility
     {
-        // The game's own season: a cell between 0 and 58 degrees.
+        // The game's own season: 0 to 58 degrees.
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool GrowthSeasonNow(IntVec3 c, Map map, bool forSowing) =>
             GenTemperature.TryGetTemperatureForCell(c, map, out var temperature) && temperature >= 0f && temperature <= 58f;
